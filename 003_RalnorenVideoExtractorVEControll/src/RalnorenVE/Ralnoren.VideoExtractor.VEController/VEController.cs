@@ -97,7 +97,7 @@ namespace Ralnoren.VideoExtractor.VEController
         /// <returns>Returns a List object of URLStatus</returns>
         public List<URLStatus> SetDisplayingURLs(List<URLObject> urlObjs)
         {
-            Tracer.Write(Tracer.TraceLevel.Debug, string.Format("Enter to VEController API named SetDisplayingURLs with urlObjs:  = {0}.", urlObjs == null ? "null" : string.Join(",", urlObjs.ToArray())), "Ralnoren");
+            Tracer.Write(Tracer.TraceLevel.Debug, string.Format("Enter to VEController API named SetDisplayingURLs with urlObjs:  = {0}.", urlObjs == null ? "null" : string.Join(",", urlObjs)), "Ralnoren");
 
             if (urlObjs == null)
                 urlObjs = new List<URLObject>();
@@ -193,8 +193,8 @@ namespace Ralnoren.VideoExtractor.VEController
                 {
                     // In case one of the VEH creations failed we must clear the current This object.
                     // This means that none of the VEHs get to be created and we reset the whole process.
-                    Tracer.Write(Tracer.TraceLevel.Information, "Calling controller Reset because a Video Extractor Handler couldn't be create.", "Ralnoren");
-                    Reset();
+                    Tracer.Write(Tracer.TraceLevel.Information, "Disposing the controller because a Video Extractor Handler couldn't be create.", "Ralnoren");
+                    DisposeController();
                     throw new ControllerException("Couldn't create Video Extractor Handler.", ex);
                 }
             }
@@ -264,7 +264,7 @@ namespace Ralnoren.VideoExtractor.VEController
             Tracer.Write(Tracer.TraceLevel.Info, "URLId: " + urlId + " is ready (after cleaning).", "Ralnoren");
             // starting to snapshot this url.
             sender.StartSnapshots(new List<int>() { videoObj.URLId });
-            SendEvent(SetDisplayUpdate, videoObj.URLId, DisplayUrlStatus.Loaded);
+            SendEvent(SetDisplayUpdate, videoObj.URLId, DisplayUrlStatus.UrlDidLoad);
         }
 
         /// <summary>
@@ -307,10 +307,10 @@ namespace Ralnoren.VideoExtractor.VEController
                     {
                         veHandlers[sender].Remove(url.URLId);
                     }
-                    SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.Error);
+                    SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.UnknownError);
                     continue;
                 }
-                SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.SnapshotsStarted);
+                SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.SnapshotsWillStart);
             }
             if (urls == null)
             {
@@ -343,11 +343,11 @@ namespace Ralnoren.VideoExtractor.VEController
                 if (url.ErrorCode != 0)
                 {
                     Tracer.Write(Tracer.TraceLevel.Warning, "URLId: " + url.URLId + " couldn't stop snapshots. Error code: " + url.ErrorCode + ". Error message from Video Extractor: " + url.ErrorMessage, "Ralnoren");
-                    SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.Error);
+                    SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.UnknownError);
                     continue;
                 }
                 sender.UnloadURLs(new List<int>() { url.URLId }); // attempt to prevent memory leak
-                SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.SnapshotsStopped);
+                SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.SnapshotsWillStop);
             }
             if (urls == null)
             {
@@ -369,10 +369,10 @@ namespace Ralnoren.VideoExtractor.VEController
                 if (url.ErrorCode != 0)
                 {
                     Tracer.Write(Tracer.TraceLevel.Warning, "URLId: " + url.URLId + " couldn't unload URL. Error code: " + url.ErrorCode + ". Error message from Video Extractor: " + url.ErrorMessage, "Ralnoren");
-                    SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.Error);
+                    SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.UnknownError);
                     continue;
                 }
-                SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.Unloaded);
+                SendEvent(SetDisplayUpdate, url.URLId, DisplayUrlStatus.UrlDidUnLoad);
             }
             if (urls == null)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using GALDARIO.Utilities;
+using IEX.Utilities;
 using Ralnoren.VideoExtractor.VEController;
 using Ralnoren.Common.DataStructures;
 
@@ -46,6 +46,8 @@ namespace Ralnoren.VideoExtractor.WCFLibrary
             try
             {
                 this.Callback = OperationContext.Current.GetCallbackChannel<IDuplexVEServiceCallback>();
+                // Open the callback channel here, so that events of several threads don't race to open it on first use.
+                if (((ICommunicationObject)this.Callback).State == CommunicationState.Created) ((ICommunicationObject)this.Callback).Open();
 
                 VEController.VEController.Instance.SetDisplayUpdate += Instance_SetDisplayUpdate;
                 VEController.VEController.Instance.Snapshot += Instance_Snapshot;

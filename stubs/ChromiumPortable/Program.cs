@@ -1,7 +1,8 @@
 // Stand-in for chromium-portable with the Video Extractor extension loaded: not a browser.
 // It connects to the VEHandler's WebSocket (port from "0.0.0.0?wsPort=N"), speaks VideoExtractorAPIs,
 // reads each page for a <video> element and sends blank snapshots of the video's size.
-// It writes nothing to stdout and exits when the socket closes.
+// It logs its start and each page it loads to chrome_debug.log in its --user-data-dir, writes nothing to stdout,
+// and exits when the socket closes.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -25,15 +26,16 @@ namespace ChromiumPortable
         private static Dictionary<string, object> settings = new Dictionary<string, object> { { "Format", "PNG" }, { "FrameRate", 1000 } };
         private static readonly Dictionary<int, Video> loaded = new Dictionary<int, Video>();
         private static readonly Dictionary<int, Timer> snapshotting = new Dictionary<int, Timer>();
+        private static string logFile;
 
         public static void Main(string[] args)
         {
             var userDataDir = args.Where(a => a.StartsWith("--user-data-dir=")).Select(a => a.Substring("--user-data-dir=".Length)).FirstOrDefault();
             if (userDataDir != null)
             {
-                Directory.CreateDirectory(userDataDir);
-                File.AppendAllText(Path.Combine(userDataDir, "chrome_debug.log"), "Started with: " + string.Join(" ", args) + Environment.NewLine);
+                logFile = Path.Combine(Directory.CreateDirectory(userDataDir).FullName, "chrome_debug.log");
             }
+            Log("Started with: " + string.Join(" ", args));
 
             var port = Regex.Match(string.Join(" ", args), @"wsPort=(\d+)").Groups[1].Value;
             socket.ConnectAsync(new Uri("ws://127.0.0.1:" + port), CancellationToken.None).Wait();
@@ -106,6 +108,7 @@ namespace ChromiumPortable
 
         private static void LoadURL(int urlId, string url)
         {
+            Log("Loading " + url);
             string page;
             try
             {
@@ -130,6 +133,14 @@ namespace ChromiumPortable
             else
             {
                 Send(new { APIName = "NoVideoObject", URLId = urlId });
+            }
+        }
+
+        private static void Log(string line)
+        {
+            if (logFile != null)
+            {
+                File.AppendAllText(logFile, line + Environment.NewLine);
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for Windows' taskkill.exe, for ProcessUtils on this machine: not the Windows tool.
-// It takes "/im NAME" (a trailing * matches a prefix) or "/pid N" and ends the matching processes, nothing else.
+// It takes "/im NAME" (a trailing * matches a prefix) or "/pid N", also after "/C taskkill" when run as cmd.exe,
+// and ends the matching processes, nothing else.
 // A process's name is the program file on its command line (under Mono, the managed program's), with "\" read as "/".
 using System;
 using System.Diagnostics;

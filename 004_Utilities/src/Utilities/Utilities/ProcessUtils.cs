@@ -295,7 +295,7 @@ namespace Ralnoren.Common.Utilities
             }
 
             // Check for temporary user data folders.
-            if (Directory.Exists(ChromiumPortableTempFolder))
+            if (Directory.Exists(Path.GetFullPath(ChromiumPortableTempFolder)))
             {
                 var logFolder = Path.GetFullPath(ChromiumPortableTempFolder);
                 var tempFolders = Directory.GetDirectories(logFolder);

@@ -15,7 +15,7 @@ using Xunit;
 namespace Ralnoren.Tests
 {
     /// <summary>
-    /// Starts the console host's service for the tests of a class.
+    /// Starts the console host's service for the tests of a class, and writes the pages they display.
     /// </summary>
     public sealed class HostFixture : IDisposable
     {
@@ -24,6 +24,9 @@ namespace Ralnoren.Tests
         public HostFixture()
         {
             TestSettings.Init();
+            File.WriteAllText("video1.html", "<html><body><video width=\"320\" height=\"240\" src=\"a.mp4\"></video></body></html>");
+            File.WriteAllText("video2.html", "<html><body><VIDEO height='90' width='160'></VIDEO></body></html>");
+            File.WriteAllText("novideo.html", "<html><body>No video</body></html>");
             host = Program.Start();
         }
 
@@ -102,9 +105,6 @@ namespace Ralnoren.Tests
         [Fact]
         public void DisplayedUrlsGetTheirStatusAndSnapshotsUntilLeftOut()
         {
-            File.WriteAllText("video1.html", "<html><body><video width=\"320\" height=\"240\" src=\"a.mp4\"></video></body></html>");
-            File.WriteAllText("video2.html", "<html><body><VIDEO height='90' width='160'></VIDEO></body></html>");
-            File.WriteAllText("novideo.html", "<html><body>No video</body></html>");
             var video1 = new URLObject(1, Path.GetFullPath("video1.html"));
             var client = new Client();
 

@@ -47,7 +47,10 @@ namespace Ralnoren.VideoExtractor.WCFLibrary
             {
                 this.Callback = OperationContext.Current.GetCallbackChannel<IDuplexVEServiceCallback>();
                 // Open the callback channel here, so that events of several threads don't race to open it on first use.
-                if (((ICommunicationObject)this.Callback).State == CommunicationState.Created) ((ICommunicationObject)this.Callback).Open();
+                if (((ICommunicationObject)this.Callback).State == CommunicationState.Created)
+                {
+                    ((ICommunicationObject)this.Callback).Open();
+                }
 
                 VEController.VEController.Instance.SetDisplayUpdate += Instance_SetDisplayUpdate;
                 VEController.VEController.Instance.Snapshot += Instance_Snapshot;

@@ -47,7 +47,7 @@ namespace Ralnoren.Tests
         }
 
         /// <summary>
-        /// The program files of the running processes whose command line holds the given text.
+        /// The command lines of the running processes that hold the given text.
         /// </summary>
         public static string[] Running(string text)
         {

@@ -146,10 +146,9 @@ namespace Ralnoren.Tests
             client.Service.Reset();
 
             Assert.True(WaitFor(() => { var now = TestSettings.Running("Chromium_VEH_"); return now.Length == 2 && !now.Intersect(before).Any(); }));
-            var next = new Client();
-            next.Service.SetDisplayingURLs(new List<URLObject> { new URLObject(5, Path.GetFullPath("video1.html")) });
-            Assert.True(WaitFor(() => next.Has(5, DisplayUrlStatus.UrlDidLoad) && next.Snapshots(5).Any()));
-            next.Disconnect();
+            client.Service.SetDisplayingURLs(new List<URLObject> { new URLObject(5, Path.GetFullPath("video1.html")) });
+            Assert.True(WaitFor(() => client.Has(5, DisplayUrlStatus.UrlDidLoad) && client.Has(5, DisplayUrlStatus.SnapshotsWillStart) && client.Snapshots(5).Any()));
+            client.Disconnect();
         }
 
         [Fact]

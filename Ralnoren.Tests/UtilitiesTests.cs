@@ -43,6 +43,19 @@ namespace Ralnoren.Tests
             Assert.Equal(15, Config.Controller.DelayFromLiveStream);
             Assert.Contains("DELAY_FROM_LIVE_STREAM=15", File.ReadAllLines("Ralnoren.ini"));
             Assert.Contains("[Controller]", File.ReadAllLines("Ralnoren.ini"));
+
+            File.Delete("other.ini");
+            Config.Init(Path.GetFullPath("other.ini"));
+            try
+            {
+                Config.Controller.DelayFromLiveStream = 16;
+            }
+            finally
+            {
+                Config.Init(null);
+            }
+            Assert.Contains("DELAY_FROM_LIVE_STREAM=16", File.ReadAllLines("other.ini"));
+            Assert.DoesNotContain("DELAY_FROM_LIVE_STREAM=16", File.ReadAllLines("Ralnoren.ini"));
         }
 
         [Fact]

@@ -272,7 +272,7 @@ namespace Ralnoren.Common.Utilities
             }
             try
             {
-                StreamWriter fileToWrite = new StreamWriter("Ralnoren.ini");
+                StreamWriter fileToWrite = new StreamWriter(iniFullPath ?? "Ralnoren.ini");
 
                 lock (properties)
                 {

@@ -70,6 +70,8 @@ namespace Ralnoren.VideoExtractor.WCFLibrary
         public void Reset()
         {
             VEController.VEController.Instance.Reset();
+            VEController.VEController.Instance.SetDisplayUpdate += Instance_SetDisplayUpdate;
+            VEController.VEController.Instance.Snapshot += Instance_Snapshot;
         }
 
         public void Dispose()

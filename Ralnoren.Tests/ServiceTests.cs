@@ -106,6 +106,10 @@ namespace Ralnoren.Tests
         public void DisplayedUrlsGetTheirStatusAndSnapshotsUntilLeftOut()
         {
             var video1 = new URLObject(1, Path.GetFullPath("video1.html"));
+            // A client that has gone takes its session out of the controller's events.
+            var gone = new Client();
+            Assert.True(gone.Service.IsConnected());
+            ((IClientChannel)gone.Service).Abort();
             var client = new Client();
 
             client.Service.SetDisplayingURLs(new List<URLObject> { video1, new URLObject(2, new Uri(Path.GetFullPath("video2.html")).AbsoluteUri), new URLObject(3, Path.GetFullPath("novideo.html")) });

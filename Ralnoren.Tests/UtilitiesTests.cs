@@ -89,6 +89,9 @@ namespace Ralnoren.Tests
 
             Assert.Contains("failed or timedout in 500ms", error.Message);
             Assert.Empty(TestSettings.Running("sleep 7.25"));
+
+            // A process that writes more than a pipe holds still finishes in time.
+            Assert.Equal(0, ProcessUtils.RunProcess("seq", "200000", 5000, "writer").ExitCode);
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace Ralnoren.VideoExtractor.VEController
                     Tracer.Write(Tracer.TraceLevel.Debug, "Server connect.", "Ralnoren");
                     if (IsConnected)
                     {
-                        remoteVideoExtractor.Close();
+                        remoteVideoExtractor?.Close();
                         Tracer.Write(Tracer.TraceLevel.Warning, "Client changed.", "Ralnoren");
                     }
 
@@ -74,7 +74,8 @@ namespace Ralnoren.VideoExtractor.VEController
                 socket.OnClose = () =>
                 {
                     Tracer.Write(Tracer.TraceLevel.Debug, "Server disconnect.", "Ralnoren");
-                    remoteVideoExtractor = null;
+                    // Only the current connection is cleared: a replaced client may close after the new one is stored.
+                    Interlocked.CompareExchange(ref remoteVideoExtractor, null, socket);
                 };
 
                 socket.OnMessage = OnServerReceive;
@@ -106,7 +107,7 @@ namespace Ralnoren.VideoExtractor.VEController
 
             VideoExtractorAPIs.LoadURLs apiObj = new VideoExtractorAPIs.LoadURLs(urlObjects);
             string json = JsonConvert.SerializeObject(apiObj);
-            remoteVideoExtractor.Send(json);
+            remoteVideoExtractor?.Send(json);
         }
 
         /// <summary>
@@ -123,7 +124,7 @@ namespace Ralnoren.VideoExtractor.VEController
             // Creates a message asking to unload the urls.
             VideoExtractorAPIs.UnloadURLsRequest apiObj = new VideoExtractorAPIs.UnloadURLsRequest(urlIds);
             string json = JsonConvert.SerializeObject(apiObj);
-            remoteVideoExtractor.Send(json);
+            remoteVideoExtractor?.Send(json);
         }
 
         /// <summary>
@@ -142,7 +143,7 @@ namespace Ralnoren.VideoExtractor.VEController
             // Creates a message asking to start tajing snapshot.
             VideoExtractorAPIs.StartSnapshotsRequest apiObj = new VideoExtractorAPIs.StartSnapshotsRequest(urlIds);
             string json = JsonConvert.SerializeObject(apiObj);
-            remoteVideoExtractor.Send(json);
+            remoteVideoExtractor?.Send(json);
         }
 
         /// <summary>
@@ -159,7 +160,7 @@ namespace Ralnoren.VideoExtractor.VEController
             // Creates a message asking to stop taking snapshots.
             VideoExtractorAPIs.StopSnapshotsRequest apiObj = new VideoExtractorAPIs.StopSnapshotsRequest(urlIds);
             string json = JsonConvert.SerializeObject(apiObj);
-            remoteVideoExtractor.Send(json);
+            remoteVideoExtractor?.Send(json);
         }
 
         /// <summary>
@@ -169,7 +170,7 @@ namespace Ralnoren.VideoExtractor.VEController
         {
             if (IsConnected == true)
             {
-                remoteVideoExtractor.Close();
+                remoteVideoExtractor?.Close();
             }
 
             if (wss != null)
@@ -279,7 +280,7 @@ namespace Ralnoren.VideoExtractor.VEController
                         // Then we respond to the Video Extractor.
                         VideoExtractorAPIs.SnapshotReadyResponse apiObjRes = new VideoExtractorAPIs.SnapshotReadyResponse(apiObj.URLId);
                         string json = JsonConvert.SerializeObject(apiObjRes);
-                        remoteVideoExtractor.Send(json);
+                        remoteVideoExtractor?.Send(json);
                     }
                     else
                     {
@@ -319,7 +320,7 @@ namespace Ralnoren.VideoExtractor.VEController
             apiObj.SnapshotsSettings.MaxWidth = 0;
 
             string json = JsonConvert.SerializeObject(apiObj);
-            remoteVideoExtractor.Send(json);
+            remoteVideoExtractor?.Send(json);
         }
 
         /// <summary>

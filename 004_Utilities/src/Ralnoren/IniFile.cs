@@ -95,6 +95,7 @@ namespace Ralnoren.Common.Utilities
                 if (aLine.IndexOf('=') == -1)
                 {
                     propertyName = aLine;
+                    value = "";
                 }
                 else
                 {
@@ -207,10 +208,11 @@ namespace Ralnoren.Common.Utilities
             try
             {
                 file = new StreamReader(iniPath);
+                iniFullPath = iniPath;
 
                 lock (properties)
                 {
-                    lines = file.ReadToEnd().Split(new string[] { System.Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                    lines = file.ReadToEnd().Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
                     properties.Clear();
 
@@ -223,7 +225,7 @@ namespace Ralnoren.Common.Utilities
             {
                 Tracer.Write(Tracer.TraceLevel.Error, "", ex, "Ralnoren");
             }
-            file.Close();
+            file?.Close();
         }
 
         public static string IniReadValue(string Key, string sDef)

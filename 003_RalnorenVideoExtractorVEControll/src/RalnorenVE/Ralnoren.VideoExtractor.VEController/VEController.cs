@@ -103,7 +103,9 @@ namespace Ralnoren.VideoExtractor.VEController
                 urlObjs = new List<URLObject>();
 
             // switch off un-demanded urls
-            var alreadyRequestedUrlIds = veHandlers.SelectMany(x => x.Value).ToList(); // ids already saved in dictionary
+            List<int> alreadyRequestedUrlIds;
+            lock (veHandlers) // CL7 locking VEDictionary in Controller
+            { alreadyRequestedUrlIds = veHandlers.SelectMany(x => x.Value).ToList(); } // ids already saved in dictionary
             List<URLObject> urlToOpen = null;
             List<int> urlToClose = null;
             try
@@ -121,13 +123,13 @@ namespace Ralnoren.VideoExtractor.VEController
                     {
                         var veHandlerEntry = veHandlers.Where(x => x.Value.Contains(urlId)).Single();
                         veHandler = veHandlerEntry.Key;
-                        veHandler.StopSnapshots(new List<int>() { urlId });
                         lock (veHandlers) // CL7 locking VEDictionary in Controller
                         { veHandlers[veHandler].Remove(urlId); }
+                        veHandler.StopSnapshots(new List<int>() { urlId });
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        Tracer.Write(Tracer.TraceLevel.Error, "Couldn't stop url.  URLId: " + urlId + " was not opened in any of video extractors.", "Ralnoren");
+                        Tracer.Write(Tracer.TraceLevel.Error, "Couldn't stop url.  URLId: " + urlId + (veHandler == null ? " was not opened in any of video extractors." : " couldn't stop its snapshots."), ex, "Ralnoren");
                     }
                 }
             }
@@ -141,8 +143,12 @@ namespace Ralnoren.VideoExtractor.VEController
             {
                 foreach (URLObject urlObj in urlToOpen)
                 {
-                    VEHandler veHandlerToDemandNewUrl = veHandlers.OrderBy(entry => entry.Value.Count).First().Key; // getting hanler with less URLs assigned
-                    veHandlers[veHandlerToDemandNewUrl].Add(urlObj.URLId);
+                    VEHandler veHandlerToDemandNewUrl;
+                    lock (veHandlers) // CL7 locking VEDictionary in Controller
+                    {
+                        veHandlerToDemandNewUrl = veHandlers.OrderBy(entry => entry.Value.Count).First().Key; // getting hanler with less URLs assigned
+                        veHandlers[veHandlerToDemandNewUrl].Add(urlObj.URLId);
+                    }
                     veHandlerToDemandNewUrl.LoadURLs(new List<URLObject>() { urlObj });
                 }
             }
@@ -227,6 +233,7 @@ namespace Ralnoren.VideoExtractor.VEController
             catch (Exception ex)
             {
                 veHandler.Dispose();
+                veHandlersIsReady.Close();
                 throw ex;
             }
             
@@ -236,8 +243,10 @@ namespace Ralnoren.VideoExtractor.VEController
             if (!veHandlersIsReady.WaitOne(VEH_READY_TIMEOUT))
             {
                 veHandler.Dispose();
+                veHandlersIsReady.Close();
                 throw new Exception(String.Format("Did not get ready events from Video Extractor Handlers within {0} ms.", VEH_READY_TIMEOUT));
             }
+            veHandlersIsReady.Close();
             Tracer.Write(Tracer.TraceLevel.Info, "Video Extractor Handler is now ready.", "Ralnoren");
         }
 
@@ -262,6 +271,10 @@ namespace Ralnoren.VideoExtractor.VEController
         {
             string urlId = videoObj != null ? videoObj.URLId.ToString() : "<null>";
             Tracer.Write(Tracer.TraceLevel.Info, "URLId: " + urlId + " is ready (after cleaning).", "Ralnoren");
+            if (videoObj == null)
+            {
+                return;
+            }
             // starting to snapshot this url.
             sender.StartSnapshots(new List<int>() { videoObj.URLId });
             SendEvent(SetDisplayUpdate, videoObj.URLId, DisplayUrlStatus.UrlDidLoad);

@@ -32,6 +32,7 @@ namespace Ralnoren.Common.Utilities
                 {
                     Tracer.Write(Tracer.TraceLevel.Error, $"Process {processName} was not existed within {timeout}", "Ralnoren");
                 }
+                process.Dispose();
             
                 if (Process.GetProcessesByName(processName).Length == 0)
                 {
@@ -53,6 +54,7 @@ namespace Ralnoren.Common.Utilities
                 {
                     Tracer.Write(Tracer.TraceLevel.Error, $"Processes starting with {processName} were not existed within {timeout}", "Ralnoren");
                 }
+                process.Dispose();
 
                 var processes = Process.GetProcesses();
                 if (!processes.Any(p =>
@@ -84,6 +86,9 @@ namespace Ralnoren.Common.Utilities
             process.StartInfo.RedirectStandardError = true;
 
             process.Start();
+            // Read the redirected output, so that a process that writes much doesn't block on a full pipe.
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
 
             if (timeout > 0)
             {
@@ -177,7 +182,7 @@ namespace Ralnoren.Common.Utilities
             catch (Exception ex)
             {
                 Tracer.Write(Tracer.TraceLevel.Critical, "Could not create file to run the process", ex, "Ralnoren");
-                return;
+                throw;
             }
 
             RunProcess(tempChromiumPortableExeName, parameters.ToString(), 0, "Create Chromium Window (" + uniqueProcessName + ")");

@@ -40,20 +40,24 @@ namespace Ralnoren.VideoExtractor.WCFLibrary
     public class DuplexVEService : IDuplexVEService
     {
         IDuplexVEServiceCallback Callback;
+        VEController.VEController Controller;
 
         public DuplexVEService()
         {
             try
             {
                 this.Callback = OperationContext.Current.GetCallbackChannel<IDuplexVEServiceCallback>();
-                // Open the callback channel here, so that events of several threads don't race to open it on first use.
+                // Open the callback channel here; the callbacks lock it, so that events of several threads don't race to open it on first use.
                 if (((ICommunicationObject)this.Callback).State == CommunicationState.Created)
                 {
                     ((ICommunicationObject)this.Callback).Open();
                 }
 
-                VEController.VEController.Instance.SetDisplayUpdate += Instance_SetDisplayUpdate;
-                VEController.VEController.Instance.Snapshot += Instance_Snapshot;
+                this.Controller = VEController.VEController.Instance;
+                this.Controller.SetDisplayUpdate += Instance_SetDisplayUpdate;
+                this.Controller.Snapshot += Instance_Snapshot;
+                // The session leaves the controller's events when it ends.
+                OperationContext.Current.InstanceContext.Closed += Session_Closed;
             }
             catch (Exception ex)
             {
@@ -70,8 +74,9 @@ namespace Ralnoren.VideoExtractor.WCFLibrary
         public void Reset()
         {
             VEController.VEController.Instance.Reset();
-            VEController.VEController.Instance.SetDisplayUpdate += Instance_SetDisplayUpdate;
-            VEController.VEController.Instance.Snapshot += Instance_Snapshot;
+            this.Controller = VEController.VEController.Instance;
+            this.Controller.SetDisplayUpdate += Instance_SetDisplayUpdate;
+            this.Controller.Snapshot += Instance_Snapshot;
         }
 
         public void Dispose()
@@ -79,14 +84,26 @@ namespace Ralnoren.VideoExtractor.WCFLibrary
             VEController.VEController.Instance.Dispose();
         }
 
+        private void Session_Closed(object sender, EventArgs e)
+        {
+            this.Controller.SetDisplayUpdate -= Instance_SetDisplayUpdate;
+            this.Controller.Snapshot -= Instance_Snapshot;
+        }
+
         private void Instance_Snapshot(DisplaySnapshotArgs args)
         {
-            this.Callback.DisplaySnapshotEventHandler(args);
+            lock (this.Callback)
+            {
+                this.Callback.DisplaySnapshotEventHandler(args);
+            }
         }
 
         private void Instance_SetDisplayUpdate(SetDisplayUpdateArgs args)
         {
-            this.Callback.SetDisplayUpdateEventHandler(args);
+            lock (this.Callback)
+            {
+                this.Callback.SetDisplayUpdateEventHandler(args);
+            }
         }
 
         public bool IsConnected()

@@ -104,7 +104,7 @@ namespace Ralnoren.VideoExtractor.VEController
 
             // switch off un-demanded urls
             List<int> alreadyRequestedUrlIds;
-            lock (veHandlers) // CL7 locking VEDictionary in Controller
+            lock (veHandlers) // locking VEDictionary in Controller
             { alreadyRequestedUrlIds = veHandlers.SelectMany(x => x.Value).ToList(); } // ids already saved in dictionary
             List<URLObject> urlToOpen = null;
             List<int> urlToClose = null;
@@ -123,7 +123,7 @@ namespace Ralnoren.VideoExtractor.VEController
                     {
                         var veHandlerEntry = veHandlers.Where(x => x.Value.Contains(urlId)).Single();
                         veHandler = veHandlerEntry.Key;
-                        lock (veHandlers) // CL7 locking VEDictionary in Controller
+                        lock (veHandlers) // locking VEDictionary in Controller
                         { veHandlers[veHandler].Remove(urlId); }
                         veHandler.StopSnapshots(new List<int>() { urlId });
                     }
@@ -144,7 +144,7 @@ namespace Ralnoren.VideoExtractor.VEController
                 foreach (URLObject urlObj in urlToOpen)
                 {
                     VEHandler veHandlerToDemandNewUrl;
-                    lock (veHandlers) // CL7 locking VEDictionary in Controller
+                    lock (veHandlers) // locking VEDictionary in Controller
                     {
                         veHandlerToDemandNewUrl = veHandlers.OrderBy(entry => entry.Value.Count).First().Key; // getting hanler with less URLs assigned
                         veHandlers[veHandlerToDemandNewUrl].Add(urlObj.URLId);
@@ -256,7 +256,7 @@ namespace Ralnoren.VideoExtractor.VEController
         /// <param name="sender">VEHandler trigger of this event</param>
         private void VEHandlerReady(VEHandler sender)
         {
-            lock (veHandlers) // CL7 locking VEDictionary in Controller
+            lock (veHandlers) // locking VEDictionary in Controller
             {
                 veHandlers.Add(sender, new List<int>());
             }
@@ -291,7 +291,7 @@ namespace Ralnoren.VideoExtractor.VEController
             sender.UnloadURLs(new List<int>() { urlId }); // attempt to prevent memory leak
             if (veHandlers[sender].Contains(urlId))
             {
-                lock (veHandlers) // CL7 locking VEDictionary in Controller
+                lock (veHandlers) // locking VEDictionary in Controller
                 {
                     veHandlers[sender].Remove(urlId);
                 }
@@ -316,7 +316,7 @@ namespace Ralnoren.VideoExtractor.VEController
                 {
                     Tracer.Write(Tracer.TraceLevel.Warning, "URLId: " + url.URLId + " couldn't start snapshots. Error code: " + url.ErrorCode + ". Error message from Video Extractor: " + url.ErrorMessage, "Ralnoren");
                     sender.UnloadURLs(new List<int>() { url.URLId }); // attempt to prevent memory leak
-                    lock (veHandlers) // CL7 locking VEDictionary in Controller
+                    lock (veHandlers) // locking VEDictionary in Controller
                     {
                         veHandlers[sender].Remove(url.URLId);
                     }
@@ -403,7 +403,7 @@ namespace Ralnoren.VideoExtractor.VEController
         /// <param name="status">The new display status</param>
         private void SendEvent(SetDisplayUpdateEventHandler eventToSend, int urlId, DisplayUrlStatus status)
         {
-            Tracer.Write(Tracer.TraceLevel.Verbouse, String.Format("Sending SetDisplayUpdate event to Engine: urlId: {0}, status: {1}", urlId, status.ToString()), "Ralnoren");
+            Tracer.Write(Tracer.TraceLevel.Verbose, String.Format("Sending SetDisplayUpdate event to Engine: urlId: {0}, status: {1}", urlId, status.ToString()), "Ralnoren");
             if (eventToSend == null)
             {
                 Tracer.Write(Tracer.TraceLevel.Error, "Given SetDisplayUpdate event is null", "Ralnoren");
@@ -431,10 +431,6 @@ namespace Ralnoren.VideoExtractor.VEController
             if (eventToSend == null)
             {
                 Tracer.Write(Tracer.TraceLevel.Error, "Given DisplaySnapshot event is null", "Ralnoren");
-                return;
-            }
-            if (eventToSend == null)
-            {
                 return;
             }
             try

@@ -20,8 +20,7 @@ namespace IEX.Utilities
             Info = Informational,
             Information = Informational,
             Debug = 5,
-            Verbose = 6,
-            Verbouse = Verbose
+            Verbose = 6
         }
 
         public static void Write(TraceLevel level, string message, string category)

@@ -14,7 +14,7 @@ namespace Ralnoren.Common.Utilities
         private const string ChromiumProcessNamePrefix = "Chromium_";
         private const int ProcessExitTimeout = 5000;
 
-        public static void KillAllProcesses(string processName, int retries = 1, int retriesInterval = 0, int timeout = 5000)
+        public static void KillAllProcesses(string processName, int retries = 1, int retriesInterval = 0, int timeout = ProcessExitTimeout)
         {
             // Remove file extension.
             int i = processName.LastIndexOf('.');
@@ -45,7 +45,7 @@ namespace Ralnoren.Common.Utilities
             }
         }
 
-        public static void KillAllProcessesStartingWith(string processName, int retries = 1, int retriesInterval = 0, int timeout = 5000)
+        public static void KillAllProcessesStartingWith(string processName, int retries = 1, int retriesInterval = 0, int timeout = ProcessExitTimeout)
         {
             for (int attempt = 0; attempt < retries; attempt++)
             {
@@ -114,7 +114,7 @@ namespace Ralnoren.Common.Utilities
         {
             var processName = "Unknown";
             try { processName = process.ProcessName; }
-            catch (Exception e) { }
+            catch { }
 
             Tracer.Write(Tracer.TraceLevel.Verbose, "Stopping process named \"" + processName + "\"", "Ralnoren");
 
@@ -148,7 +148,7 @@ namespace Ralnoren.Common.Utilities
 
             var status = "Unknown";
             try { status = process.HasExited ? "Exited" : "Open"; }
-            catch (Exception e) { }
+            catch { }
 
             Tracer.Write(Tracer.TraceLevel.Info, "Process named \"" + processName + "\" status is " + status, "Ralnoren");
 
@@ -289,8 +289,8 @@ namespace Ralnoren.Common.Utilities
             var chromiumPortableTempFilesPattern = ChromiumProcessNamePrefix + "*.exe";
 
             // Check for temporary exe files.
-            var tempChroimumFiles = Directory.GetFiles(chromiumPortableFolder, chromiumPortableTempFilesPattern);
-            foreach (var tempFile in tempChroimumFiles)
+            var tempChromiumFiles = Directory.GetFiles(chromiumPortableFolder, chromiumPortableTempFilesPattern);
+            foreach (var tempFile in tempChromiumFiles)
             {
                 try
                 {
